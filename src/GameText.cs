@@ -28,7 +28,7 @@ namespace Codex
         // -------------------------------------------------------------------
         // Language
         // -------------------------------------------------------------------
-        public static string L(string s, LanguageGender lg = LanguageGender.Male, Gender g = Gender.None)
+        public static string L(string s, LanguageGender lg = LanguageGender.masculine, Gender g = Gender.NONE)
         {
             // A null input returns an empty string; an empty one returns unchanged.
             if (string.IsNullOrEmpty(s)) return s ?? "";
@@ -46,7 +46,7 @@ namespace Codex
         {
             try
             {
-                string r = OptionsManager.LocalizeEnum(value, LanguageGender.Male);
+                string r = OptionsManager.LocalizeEnum(value, LanguageGender.masculine);
                 if (!string.IsNullOrEmpty(r)) return r;
             }
             catch { }
@@ -150,7 +150,7 @@ namespace Codex
         private static readonly Regex NumberSuffix = new Regex(@"(\d)f\b");
         private static readonly Regex IndexerClean = new Regex(@"(Source|Target)\[\\?""(\w+)\\?""\]");
 
-        public static string Description(string text, string[] expressions, StatContext ctx = null)
+        public static string Description(string text, string[] expressions = null, StatContext ctx = null)
         {
             if (string.IsNullOrWhiteSpace(text)) return "";
             // Localised first, so the tokens are replaced in the translated text.
@@ -178,7 +178,7 @@ namespace Codex
         /// <summary>An engine expression, written as words: a plain number;
         /// with a StatContext that knows the stat "125"; otherwise a
         /// percentage of the stat ("45% target's Max Health").</summary>
-        public static string Expression(string expr, StatContext ctx)
+        public static string Expression(string expr, StatContext ctx = null)
         {
             if (string.IsNullOrWhiteSpace(expr)) return "X";
             expr = expr.Trim();

@@ -414,7 +414,7 @@ namespace Codex
             return t;
         }
 
-        protected void DHeader(string title, Color? titleColor, string subtitle, Sprite icon)
+        protected void DHeader(string title, Color? titleColor, string subtitle, Sprite icon = null)
         {
             var row = Ui.NewRect(DetailContent, "Title");
             Ui.HRow(row.gameObject, 10f, TextAnchor.UpperLeft);

@@ -36,6 +36,7 @@ namespace Codex
             // once, the cached data is invalidated rather than just filtered again.
             ShowSpecialEnemies.SettingChanged += (_, __) => CodexTab.InvalidateData();
 
+            new Harmony(PluginGuid).PatchAll();
             Logger.LogInfo(PluginName + " v" + PluginVersion + " loaded.");
         }
     }

@@ -176,8 +176,8 @@ namespace Codex
                 {
                     string meta2 = GameText.ActionMeta(a);
                     // A damage type set on the skill takes priority over the one on each action.
-                    var type = info.DamageType != DamageType.None ? info.DamageType : a.DamageType;
-                    if (type != DamageType.None) meta2 += "  ·  " + GameText.DamageTypeName(type);
+                    var type = info.DamageType != DamageType.Undefined ? info.DamageType : a.DamageType;
+                    if (type != DamageType.Undefined) meta2 += "  ·  " + GameText.DamageTypeName(type);
                     DText(meta2, 12f, Ui.DimColor);
                 }
 

@@ -158,7 +158,7 @@ namespace Codex
             var action = s.ActionsGranted?.FirstOrDefault(a => a != null);
             // The action's meta is shown with the weapon's base attack cost passed in. A skill
             // that grants no action is labeled Passive.
-            string meta = action != null ? GameText.ActionMeta(action, cost: w.WeaponCostBase) : "Passive";
+            string meta = action != null ? GameText.ActionMeta(action, weaponCost: w.WeaponCostBase) : "Passive";
             DText(meta, 11f, Ui.DimColor);
             string desc = GameText.Description(s.Description, s.DescriptionExpressions);
             if (!string.IsNullOrEmpty(desc)) DText(desc, 13f);
@@ -181,14 +181,14 @@ namespace Codex
         {
             switch (t)
             {
-                case EquipmentType.OneHandedSword:
-                case EquipmentType.TwoHandedSword: return "Sword";
+                case EquipmentType.OneHanded:
+                case EquipmentType.TwoHanded: return "Sword";
                 case EquipmentType.OneHandedAxe:
                 case EquipmentType.TwoHandedAxe: return "Axe";
-                case EquipmentType.OneHandedMace:
-                case EquipmentType.TwoHandedMace: return "Mace";
-                case EquipmentType.Spear: return "Polearm";
-                case EquipmentType.FistWeapon: return "Fist Weapon";
+                case EquipmentType.OneHandMace:
+                case EquipmentType.TwoHandMace: return "Mace";
+                case EquipmentType.Polearm: return "Polearm";
+                case EquipmentType.Fists: return "Fist Weapon";
                 case EquipmentType.Bow: return "Bow";
                 case EquipmentType.Pistol: return "Pistol";
                 case EquipmentType.Rifle: return "Rifle";
