@@ -32,8 +32,9 @@ namespace Codex.Tests
             var order = Traverse.Create(s.Find("Tabs").GetComponent<MenuTabManager>()).Field("MenuTabs").GetValue<MenuTab[]>();
             Assert.Equal(new[] { "TabTwitch", "TabMods", "TabCodex" }, order.Select(t => t.gameObject.name));
 
+            var listeners = Traverse.Create(s.Find("TabCodex").GetComponent<UnityEngine.UI.Button>().onClick).Field("Calls").GetValue<System.Collections.IList>();
+            Assert.Single(listeners);   // the clone's own click only; the Twitch tab's listeners are gone
             s.Do("click Codex");
-            Assert.False(s.Find("TwitchPanel").gameObject.activeSelf);   // the clone lost the Twitch tab's listeners
             Assert.Equal("Tabs: Twitch | Mods | [Codex]", s.Do("localize")[0]);
             Assert.Contains("Bestiary", s.Screen);
             Assert.Equal(new[] { "Tabs: Twitch | Mods | [Codex]" }, s.Do("close"));
