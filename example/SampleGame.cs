@@ -87,11 +87,11 @@ namespace Example
             cleave.SkillTags = new List<SkillTag> { SkillTag.Melee, SkillTag.AreaOfEffect };
             var toughness = Skill("Toughness", "Toughness", null, "Gain [0] Max Health.", "15");
             Tree(toughness, SkillType.Warfare, 1, 1, null);
-            var whirlwind = Skill("Whirlwind", "Whirlwind", Act("3", "2", 1, DamageType.Undefined), "Spins, hitting everything around for *0.", "0.9 * Source.AttackPower * Source.DamageModMelee");
+            var whirlwind = Skill("Whirlwind", "Whirlwind", Act("3", "2", 1, DamageType.Undefined), "Spins, hitting everything around for *0.",
+                "0.9 * Source.AttackPower * Source.DamageModMelee", "Source.AttackPower + 3");
             Tree(whirlwind, SkillType.Warfare, 2, 0, null);
             whirlwind.Dependency = cleave;
             whirlwind.UpgradeText = "Also hits for [1] more.";
-            whirlwind.DescriptionExpressions = new[] { whirlwind.DescriptionExpressions[0], "Source.AttackPower + 3" };
             var warcry = Skill("Warcry", "Warcry", Act("0", "3", 0, DamageType.Undefined), "Allies gain {BUFF=Inspired|Inspiration}.");
             warcry.ActionsGranted[0].ActionType = ActionType.FreeAction;
             warcry.ActionsGranted[0].HasCharges = true;

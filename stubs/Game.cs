@@ -35,7 +35,6 @@ public class OptionsManager : MonoBehaviour
     public static string LocalizeEnum(Enum value, LanguageGender lg) =>
         Localize(value.GetType().Name + "." + value, lg, Gender.NONE);
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
         instance = this;
