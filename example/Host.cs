@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using BepInEx.Configuration;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -53,7 +55,11 @@ namespace Example
                     var words = arg.Split(' ');
                     int dot = words[0].IndexOf('.');
                     if (words.Length != 2 || dot < 0) return "Usage: set Section.Key VALUE";
-                    Plugin.Config[words[0].Substring(0, dot), words[0].Substring(dot + 1)].SetSerializedValue(words[1]);
+                    ConfigEntryBase entry;
+                    try { entry = Plugin.Config[words[0].Substring(0, dot), words[0].Substring(dot + 1)]; }
+                    catch (KeyNotFoundException) { return "No setting is named " + words[0] + "."; }
+                    try { entry.SetSerializedValue(words[1]); }
+                    catch (FormatException) { return words[1] + " is not a value that " + words[0] + " can take."; }
                     break;
                 case "close": Options.CloseAllMenus(); break;
                 case "localize": Options.LocalizeUI(); break;
