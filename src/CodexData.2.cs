@@ -16,8 +16,8 @@ namespace Codex
         private static bool _summaryLogged;
 
         /// <summary>
-        /// Only Enemies is checked, which holds because EnsureLoaded assigns all three lists in one
-        /// pass before returning true.
+        /// Only Enemies is checked, which holds because EnsureLoaded assigns it last, once the other
+        /// two lists have loaded.
         /// </summary>
         public static bool Ready => Enemies != null;
 
@@ -43,9 +43,10 @@ namespace Codex
             if (game == null || game.Characters == null || game.Characters.Count == 0
                 || game.Items == null || game.Items.Count == 0
                 || game.Skills == null || game.Skills.Count == 0) return false;
-            Enemies = LoadEnemies(game);
+            var enemies = LoadEnemies(game);
             Weapons = LoadWeapons(game);
             Trees = LoadTrees(game);
+            Enemies = enemies;
             if (!_summaryLogged && Plugin.LogDataSummary.Value)
             {
                 _summaryLogged = true;

@@ -256,6 +256,8 @@ namespace Codex.Tests
             GlobalSettingsManager.instance.miscSettings.SkillTabTypes = new List<SkillType> { SkillType.Arcana, SkillType.Arcana };
             Assert.Contains("The Codex couldn't read the game's data (see the BepInEx log).", s.Do("click Codex"));
             Assert.Contains("[Error  : Codex] Codex: couldn't read the game's data", s.Log.ToString());
+            GlobalSettingsManager.instance.miscSettings.SkillTabTypes = null;
+            Assert.Contains("Cleave", s.Do("click Skill Trees"));
         }
 
         [Fact]
