@@ -194,7 +194,7 @@ namespace Codex
             int min = info.MinLevel, max = info.MaxLevel;
             // A range starting at 1 with no real upper bound (0 or below, or 99 and up) is treated
             // as "any level" and adds no line to the header.
-            if ((min <= 1 && (max <= 0 || max >= 99))) return null;
+            if (min <= 1 && (max <= 0 || max >= 99)) return null;
             // Upper bounds of 0 or below or 99 and up count as open-ended, so min 10 with max 0
             // reads "Appears from level 10".
             if (max <= 0 || max >= 99) return "Appears from level " + min;
@@ -307,7 +307,5 @@ namespace Codex
                 desc = GameText.Description(act.Description, act.DescriptionExpressions, ctx);
             if (!string.IsNullOrEmpty(desc)) DText(desc);
         }
-
-
     }
 }

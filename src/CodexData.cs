@@ -168,7 +168,7 @@ namespace Codex
             // Type blocks: one- and two-handed swords/axes/maces paired, then the rest;
             // within a type by rarity, then by level.
             return list.OrderBy(e => WeaponTypeOrder(e.Info.EquipmentType))
-                .ThenBy(e => (int)e.Info.Rarity).ThenBy(e => e.Info.MinLevel)
+                .ThenBy(e => e.Info.Rarity).ThenBy(e => e.Info.MinLevel)
                 .ThenBy(e => e.Name, System.StringComparer.CurrentCultureIgnoreCase).ToList();
         }
 

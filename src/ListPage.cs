@@ -489,7 +489,7 @@ namespace Codex
                 }
             }
 
-            var pad = ((DetailContent.GetComponent<VerticalLayoutGroup>()).padding);
+            var pad = DetailContent.GetComponent<VerticalLayoutGroup>().padding;
             var pane = DetailContent.rect.width - pad.horizontal;
             // Before the first layout pass the rect is still near zero wide, so a width of 360 is
             // assumed.

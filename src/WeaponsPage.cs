@@ -86,7 +86,7 @@ namespace Codex
             DHeader(w.Name, GameText.RarityColor(info.Rarity), meta, SafeIcon(info));
 
             var row = DRow(16f);
-            this.Ui.Stepper(row, "Item level", () => CodexState.Level, v =>
+            Ui.Stepper(row, "Item level", () => CodexState.Level, v =>
             {
                 CodexState.Level = v;
                 RedrawDetail();
@@ -154,7 +154,7 @@ namespace Codex
         {
             string name = GameText.L(s.SkillName);
             if (string.IsNullOrWhiteSpace(name)) name = GameText.SplitCamel(s.name);
-            this.Ui.Text(DetailContent, name + (basic ? GameText.Color("   basic attack", Ui.DimColor) : ""), 15f).textWrappingMode = TextWrappingModes.Normal;
+            Ui.Text(DetailContent, name + (basic ? GameText.Color("   basic attack", Ui.DimColor) : ""), 15f).textWrappingMode = TextWrappingModes.Normal;
             var action = s.ActionsGranted?.FirstOrDefault(a => a != null);
             // The action's meta is shown with the weapon's base attack cost passed in. A skill
             // that grants no action is labeled Passive.
