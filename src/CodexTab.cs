@@ -122,10 +122,10 @@ namespace Codex
 
             // Register the clone in the manager's tab order, right after the
             // tab it was placed behind.
-            Traverse mget = Traverse.Create(_tabs).Field("MenuTabs");
+            Traverse menuTabs = Traverse.Create(_tabs).Field("MenuTabs");
             // The manager's tab array is replaced rather than edited; a null array is treated as
             // empty.
-            var order = new System.Collections.Generic.List<MenuTab>(mget.GetValue<MenuTab[]>() ?? new MenuTab[0]);
+            var order = new System.Collections.Generic.List<MenuTab>(menuTabs.GetValue<MenuTab[]>() ?? new MenuTab[0]);
 
             MenuTab anchorTab = anchor.GetComponent<MenuTab>();
             int anchorIdx = anchorTab != null ? order.IndexOf(anchorTab) : -1;
@@ -134,7 +134,7 @@ namespace Codex
             // order.
             int at = anchorIdx < 0 ? order.Count : anchorIdx + 1;
             order.Insert(at, _tab);
-            mget.SetValue(order.ToArray());
+            menuTabs.SetValue(order.ToArray());
         }
 
         /// <summary>

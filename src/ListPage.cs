@@ -162,12 +162,12 @@ namespace Codex
             // label's parent.
             var band = Ui.Rect(ListContent, "Group", Ui.GroupColor);
             Ui.Size(band, -1f, 20f);
-            var measure = Ui.Text(band.transform, label, 12f, true);
-            Ui.Stretch(measure.rectTransform, 8f, 0f, 6f, 0f);
-            measure.alignment = TextAlignmentOptions.MidlineLeft;
-            measure.textWrappingMode = TextWrappingModes.NoWrap;
-            measure.overflowMode = TextOverflowModes.Ellipsis;
-            return measure;
+            var header = Ui.Text(band.transform, label, 12f, true);
+            Ui.Stretch(header.rectTransform, 8f, 0f, 6f, 0f);
+            header.alignment = TextAlignmentOptions.MidlineLeft;
+            header.textWrappingMode = TextWrappingModes.NoWrap;
+            header.overflowMode = TextOverflowModes.Ellipsis;
+            return header;
         }
 
         private Row BuildRow(RowSpec spec)
@@ -507,7 +507,7 @@ namespace Codex
 
             var sb = new System.Text.StringBuilder();
             string dim = Ui.Html(Ui.DimColor), val = Ui.Html(Ui.ValueColor);
-            string pair(int y) => "<color=" + dim + ">" + stats[y].Label + "</color>" + Pos(middle) + "<color=" + val + ">" + stats[y].Value + "</color>";
+            string Pair(int i) => "<color=" + dim + ">" + stats[i].Label + "</color>" + Pos(middle) + "<color=" + val + ">" + stats[i].Value + "</color>";
 
             // A little air between lines.
             t.lineSpacing = 6f;
@@ -520,7 +520,7 @@ namespace Codex
                 if (columns && i % 2 == 1)
                     sb.Append(Pos(tab2) + "<color=" + dim + ">" + stats[i].Label + "</color>" + Pos(tab3) + "<color=" + val + ">" + stats[i].Value + "</color>");
                 else
-                    sb.Append(pair(i));
+                    sb.Append(Pair(i));
             }
             t.text = sb.ToString();
         }
